@@ -8,7 +8,7 @@ namespace MSI_util
     /// Holder of SetupApi import table and some directives.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static class SetupAPI
+    public static partial class SetupAPI
     {
         /// <summary>
         /// With no class GUID and no machine name, this creates an empty list for the local

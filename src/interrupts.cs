@@ -83,6 +83,14 @@ namespace MSI_util
             System.IntPtr hwndParent,
             DiGetClassFlags Flags);
 
+        public enum DiGetClassFlags : uint
+        {
+        }
+
+        public enum DeviceRegistryProperty : uint
+        {
+        }
+
         [System.Runtime.InteropServices.DllImport("setupapi.dll", SetLastError = true, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         public static extern bool SetupDiEnumDeviceInfo(
             SafeDeviceInfoSetHandle DeviceInfoSet,
@@ -185,6 +193,10 @@ namespace MSI_util
             UInt32 ulOptions,
             [System.Runtime.InteropServices.In]RegSAM samDesired,
             out UIntPtr hkResult);
+
+        public enum RegSAM : uint
+        {
+        }
     }
 
     public class InterruptCtl
