@@ -225,6 +225,7 @@ namespace MSI_util
             // 
             // clmnPriority
             // 
+            this.clmnPriority.CellTemplate = new DevicePriorityCell();
             this.clmnPriority.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.AllCells;
             this.clmnPriority.DisplayStyle = System.Windows.Forms.DataGridViewComboBoxDisplayStyle.ComboBox;
             this.clmnPriority.HeaderText = "interrupt priority";

@@ -24,7 +24,6 @@ namespace MSI_util
         {
             // Only the designer columns appear, each bound through its DataPropertyName.
             gridDevices.AutoGenerateColumns = false;
-            gridDevices.DataSource = this.lstDevices;
             // The max limit and mode columns are shown only when WMI is available.
             clmnMaxLimit.Visible = clmnModes.Visible = PciDevice.WmiAvailable;
 
@@ -39,6 +38,8 @@ namespace MSI_util
             clmnPriority.DataPropertyName = "Priority";
             clmnPriority.ValueMember = "Value";
             clmnPriority.DisplayMember = "Name";
+            // Mono binds a column only when the grid's DataSource is set, so that comes last.
+            gridDevices.DataSource = this.lstDevices;
 
             clmnPriority.ToolTipText = "In this column you can switch the priority the system should give to device's interrupts:\r\n"
                 + " Undefined - device does not require any particular priority for its interrupts;\r\n"
