@@ -149,6 +149,7 @@ namespace MSI_util
             this.gridDevices.ShowRowErrors = false;
             this.gridDevices.Size = new System.Drawing.Size(1008, 682);
             this.gridDevices.TabIndex = 2;
+            this.gridDevices.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.gridDevices_CellContentClick);
             this.gridDevices.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.gridDevices_CellBeginEdit);
             this.gridDevices.CurrentCellDirtyStateChanged += new System.EventHandler(this.gridDevices_CurrentCellDirtyStateChanged);
             this.gridDevices.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.gridDevices_DataError);

@@ -140,6 +140,15 @@ namespace MSI_util
             }
         }
 
+        private void gridDevices_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        {
+            // Mono's grid raises no CurrentCellDirtyStateChanged, so a tick is committed here.
+            if (e.ColumnIndex == this.clmnMsiSupported.Index)
+            {
+                this.gridDevices.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+        }
+
         private void gridDevices_RowEnter(object sender, DataGridViewCellEventArgs e)
         {
             // The index can be -1 or past the end while the list is being rebuilt. The & signs are
