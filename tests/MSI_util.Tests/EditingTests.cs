@@ -56,17 +56,11 @@ namespace MSI_util.Tests
                 Assert.True(apply.Enabled);
                 apply.PerformClick();
                 string msiPath = @"VEN_6&DEV_1\3&ff&0&01\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties";
-                using (RegistryKey msi = Machine.OpenKey(msiPath))
-                {
-                    Assert.Equal(1, msi.GetValue("MSISupported"));
-                    Assert.Equal(RegistryValueKind.DWord, msi.GetValueKind("MSISupported"));
-                }
+                Assert.Equal(1, Machine.ReadValue(msiPath, "MSISupported"));
+                Assert.Equal(RegistryValueKind.DWord, Machine.ReadValueKind(msiPath, "MSISupported"));
                 Tick(grid, 0);
                 apply.PerformClick();
-                using (RegistryKey msi = Machine.OpenKey(msiPath))
-                {
-                    Assert.Equal(0, msi.GetValue("MSISupported"));
-                }
+                Assert.Equal(0, Machine.ReadValue(msiPath, "MSISupported"));
             }
         }
 
@@ -80,10 +74,7 @@ namespace MSI_util.Tests
                 string msiPath = @"VEN_6&DEV_1\3&ff&0&02\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties";
                 TypeLimit(grid, 0, " 16 ");
                 apply.PerformClick();
-                using (RegistryKey msi = Machine.OpenKey(msiPath))
-                {
-                    Assert.Equal(16, msi.GetValue("MessageNumberLimit"));
-                }
+                Assert.Equal(16, Machine.ReadValue(msiPath, "MessageNumberLimit"));
 
                 foreach (string bad in new[] { "abc", "4096" })
                 {
@@ -97,10 +88,7 @@ namespace MSI_util.Tests
 
                 TypeLimit(grid, 0, "0");
                 apply.PerformClick();
-                using (RegistryKey msi = Machine.OpenKey(msiPath))
-                {
-                    Assert.Null(msi.GetValue("MessageNumberLimit"));
-                }
+                Assert.Null(Machine.ReadValue(msiPath, "MessageNumberLimit"));
             }
         }
 
@@ -115,16 +103,10 @@ namespace MSI_util.Tests
                 Choose(grid, 0, "High");
                 Assert.True(apply.Enabled);
                 apply.PerformClick();
-                using (RegistryKey affinity = Machine.OpenKey(affinityPath))
-                {
-                    Assert.Equal(3, affinity.GetValue("DevicePriority"));
-                }
+                Assert.Equal(3, Machine.ReadValue(affinityPath, "DevicePriority"));
                 Choose(grid, 0, "Undefined");
                 apply.PerformClick();
-                using (RegistryKey affinity = Machine.OpenKey(affinityPath))
-                {
-                    Assert.Null(affinity.GetValue("DevicePriority"));
-                }
+                Assert.Null(Machine.ReadValue(affinityPath, "DevicePriority"));
             }
         }
 
@@ -154,10 +136,7 @@ namespace MSI_util.Tests
                 Assert.NotEqual("", grid.Rows[0].Cells["clmnName"].ErrorText);
                 Assert.Equal("", grid.Rows[1].Cells["clmnName"].ErrorText);
                 string secondId = (string)devices[1].GetType().GetProperty("Id").GetValue(devices[1]);
-                using (RegistryKey msi = Machine.OpenKey(secondId.Substring(4) + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties"))
-                {
-                    Assert.Equal(4, msi.GetValue("MessageNumberLimit"));
-                }
+                Assert.Equal(4, Machine.ReadValue(secondId.Substring(4) + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties", "MessageNumberLimit"));
                 Assert.False(apply.Enabled);
             }
         }

@@ -50,9 +50,23 @@ namespace MSI_util.Tests
             }
         }
 
-        public static RegistryKey OpenKey(string path)
+        /// <summary>
+        /// Reads a value of the key PCI\path, or null when it is missing.
+        /// </summary>
+        public static object ReadValue(string path, string name)
         {
-            return Registry.LocalMachine.OpenSubKey(PciPath + "\\" + path);
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PciPath + "\\" + path))
+            {
+                return key.GetValue(name);
+            }
+        }
+
+        public static RegistryValueKind ReadValueKind(string path, string name)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PciPath + "\\" + path))
+            {
+                return key.GetValueKind(name);
+            }
         }
 
         /// <summary>
