@@ -509,6 +509,7 @@ namespace MSI_util
                                                     }
                                                 }
                                             }
+                                            SetupAPI.CM_Free_Res_Des_Handle(hRD);
                                         }
                                     }
                                     finally

@@ -141,8 +141,9 @@ namespace MSI_util
             [System.Security.SecurityCritical]
             protected override bool ReleaseHandle()
             {
-                // A zero result reports the release as failed to the runtime.
-                return SetupDiDestroyDeviceInfoList(this) != 0;
+                // The handle is already closed here, so the raw value is passed. A zero result
+                // reports the release as failed to the runtime.
+                return SetupDiDestroyDeviceInfoList(handle) != 0;
             }
         }
 
@@ -186,7 +187,7 @@ namespace MSI_util
     public static partial class AdvApi
     {
         [System.Security.SuppressUnmanagedCodeSecurity()]
-        [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+        [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
         public static extern UInt32 RegOpenKeyEx(
             [System.Runtime.InteropServices.In]UIntPtr hKey,
             [System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)]string lpSubKey,
@@ -208,11 +209,15 @@ namespace MSI_util
             }
             /// <summary>
             /// The structure is destroyed before the base frees the memory it lives in; reversing
-            /// the two would read freed memory.
+            /// the two would read freed memory. There is none to destroy once Stealmemory has
+            /// taken the buffer, nor when the stored type has no layout.
             /// </summary>
             protected override void CleanUp()
             {
-                System.Runtime.InteropServices.Marshal.DestroyStructure(m_pBuffer, structType);
+                if (m_pBuffer != IntPtr.Zero && !structType.IsAutoLayout)
+                {
+                    System.Runtime.InteropServices.Marshal.DestroyStructure(m_pBuffer, structType);
+                }
                 base.CleanUp();
             }
 
