@@ -12,7 +12,7 @@ namespace MSI_util
     [SuppressUnmanagedCodeSecurity]
     internal sealed class PciDevice : INotifyPropertyChanged
     {
-        private RegistryKey _msiPropsRK, _affinitiPropsRK, _interruptManRK;
+        private RegistryKey _msiPropsRK, _affinityPropsRK, _interruptManRK;
 
         private static ManagementScope wmiScope;
         private static ObjectGetOptions wmiOptions;
@@ -72,13 +72,13 @@ namespace MSI_util
         /// The object keeps the three keys until Close. The MSI and affinity keys may be null, and
         /// Save creates them on demand.
         /// </summary>
-        public PciDevice(string name, string id, RegistryKey interruptManRK, RegistryKey msiPropsRK, RegistryKey affinitiPropsRK)
+        public PciDevice(string name, string id, RegistryKey interruptManRK, RegistryKey msiPropsRK, RegistryKey affinityPropsRK)
         {
             this.Name = name;
             this.Id = id;
             this._interruptManRK = interruptManRK;
             this._msiPropsRK = msiPropsRK;
-            this._affinitiPropsRK = affinitiPropsRK;
+            this._affinityPropsRK = affinityPropsRK;
             this.Dirty = false;
         }
 
@@ -112,10 +112,10 @@ namespace MSI_util
                 this._msiOriginal = this._msi = false;
                 this._limitOriginal = this._limit = string.Empty;
             }
-            if (this._affinitiPropsRK != null)
+            if (this._affinityPropsRK != null)
             {
                 this._priority = 0;
-                object value = this._affinitiPropsRK.GetValue("DevicePriority");
+                object value = this._affinityPropsRK.GetValue("DevicePriority");
                 if (value != null)
                 {
                     try
@@ -158,7 +158,7 @@ namespace MSI_util
                             {
                                 // The return value is read as uint, and a non-numeric value throws
                                 // into the surrounding catch.
-                                uint maxHNX = Convert.ToUInt32(mboOutParams["returnValue"]);
+                                uint returnValue = Convert.ToUInt32(mboOutParams["returnValue"]);
                                 ManagementBaseObject[] dprops = (ManagementBaseObject[])mboOutParams["deviceProperties"];
                                 if (dprops != null)
                                 {
@@ -179,7 +179,7 @@ namespace MSI_util
                                                 // above int.MaxValue wraps instead of throwing.
                                                 // Flags combine, so 6 prints as "Msi, MsiX" and 0 as
                                                 // "unknown".
-                                                InterrupType type = (InterrupType)(int)Convert.ToUInt32(dprop["Data"]);
+                                                InterruptType type = (InterruptType)(int)Convert.ToUInt32(dprop["Data"]);
                                                 this.SupportedModes = type.ToString();
                                             }
                                         }
@@ -247,12 +247,12 @@ namespace MSI_util
                 // empty, meaning no limit, so " 16 " becomes "16" and "0" becomes "".
                 if (!string.IsNullOrWhiteSpace(newValue))
                 {
-                    int nn = int.Parse(newValue);
-                    if (nn < 0 || nn > 2048)
+                    int limit = int.Parse(newValue);
+                    if (limit < 0 || limit > 2048)
                     {
                         throw new ArgumentOutOfRangeException("Limit");
                     }
-                    if (nn == 0)
+                    if (limit == 0)
                     {
                         newValue = string.Empty;
                     }
@@ -331,7 +331,7 @@ namespace MSI_util
                 this._limitOriginal = this._limit;
             }
 
-            //devce priority:
+            //device priority:
             int devicePriority = -1;
             // Priority is written only when it differs from what Init read, and -1 means there is
             // nothing to write. With an original of "2" and a current value of 0, the value is
@@ -359,18 +359,18 @@ namespace MSI_util
 
             if (devicePriority >= 0)
             {
-                if (this._affinitiPropsRK == null)
+                if (this._affinityPropsRK == null)
                 {
-                    this._affinitiPropsRK = this._interruptManRK.CreateSubKey("Affinity Policy");
+                    this._affinityPropsRK = this._interruptManRK.CreateSubKey("Affinity Policy");
                 }
                 if (devicePriority == 0)
                 {
-                    this._affinitiPropsRK.DeleteValue("DevicePriority");
+                    this._affinityPropsRK.DeleteValue("DevicePriority");
                     _priorityOriginal = string.Empty;
                 }
                 else
                 {
-                    this._affinitiPropsRK.SetValue("DevicePriority", devicePriority, RegistryValueKind.DWord);
+                    this._affinityPropsRK.SetValue("DevicePriority", devicePriority, RegistryValueKind.DWord);
                     _priorityOriginal = devicePriority.ToString();
                 }
             }
@@ -393,10 +393,10 @@ namespace MSI_util
                 this._interruptManRK.Close();
                 this._interruptManRK = null;
             }
-            if (this._affinitiPropsRK != null)
+            if (this._affinityPropsRK != null)
             {
-                this._affinitiPropsRK.Close();
-                this._affinitiPropsRK = null;
+                this._affinityPropsRK.Close();
+                this._affinityPropsRK = null;
             }
         }
 
@@ -468,13 +468,13 @@ namespace MSI_util
                                     try
                                     {
                                         IntPtr hRD = hLogConf;
-                                        IntPtr hPrevRD = IntPtr.Zero;
+                                        IntPtr hNextRD = IntPtr.Zero;
                                         int resourceID = SetupAPI.ResType_IRQ;
                                         int resDesSize = 0;
                                         // Only the first IRQ descriptor is read, so a device with
                                         // several interrupts shows just one number.
                                         if (SetupAPI.CM_Get_Next_Res_Des_Ex(
-                                                ref hPrevRD,
+                                                ref hNextRD,
                                                 hRD,
                                                 SetupAPI.ResType_IRQ,
                                                 out resourceID,
@@ -486,18 +486,18 @@ namespace MSI_util
                                             {
                                                 SetupAPI.CM_Free_Res_Des_Handle(hRD);
                                             }
-                                            hRD = hPrevRD;
+                                            hRD = hNextRD;
                                             // The buffer is sized from the descriptor's own
                                             // reported size, so it is at least as large as the
                                             // structure read from it.
-                                            if (SetupAPI.CM_Get_Res_Des_Data_Size_Ex(out resDesSize, hPrevRD, 0/*must be zero*/, IntPtr.Zero) == SetupAPI.CR_SUCCESS)
+                                            if (SetupAPI.CM_Get_Res_Des_Data_Size_Ex(out resDesSize, hNextRD, 0/*must be zero*/, IntPtr.Zero) == SetupAPI.CR_SUCCESS)
                                             {
                                                 IntPtr prdAllocated = Marshal.AllocHGlobal(resDesSize);
                                                 if (IntPtr.Zero != prdAllocated)
                                                 {
                                                     try
                                                     {
-                                                        if (SetupAPI.CM_Get_Res_Des_Data_Ex(hPrevRD, prdAllocated, resDesSize, 0 /*must be zero*/, IntPtr.Zero) == SetupAPI.CR_SUCCESS)
+                                                        if (SetupAPI.CM_Get_Res_Des_Data_Ex(hNextRD, prdAllocated, resDesSize, 0 /*must be zero*/, IntPtr.Zero) == SetupAPI.CR_SUCCESS)
                                                         {
                                                             SetupAPI.IRQ_DES_32 irqd = (SetupAPI.IRQ_DES_32)Marshal.PtrToStructure(prdAllocated, typeof(SetupAPI.IRQ_DES_32));
                                                             devIrq = irqd.IRQD_Alloc_Num.ToString();
@@ -535,7 +535,7 @@ namespace MSI_util
             return devIrq;
         }
         [Flags]
-        private enum InterrupType
+        private enum InterruptType
         {
             unknown = 0,
             LineBased = 1,

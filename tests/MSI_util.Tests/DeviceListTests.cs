@@ -89,7 +89,7 @@ namespace MSI_util.Tests
             {
                 object device = Machine.Get<IList>(form, "lstDevices")[0];
                 RegistryKey[] keys = { Machine.Get<RegistryKey>(device, "_interruptManRK"),
-                    Machine.Get<RegistryKey>(device, "_msiPropsRK"), Machine.Get<RegistryKey>(device, "_affinitiPropsRK") };
+                    Machine.Get<RegistryKey>(device, "_msiPropsRK"), Machine.Get<RegistryKey>(device, "_affinityPropsRK") };
                 form.Close();
                 foreach (RegistryKey key in keys)
                 {
