@@ -130,11 +130,11 @@ namespace MSI_util
 
         private void gridDevices_CurrentCellDirtyStateChanged(object sender, EventArgs e)
         {
-            // Column 3 is the limit text column; committing it on every keystroke would parse
-            // partial input, so it commits when the cell is left. Other edits commit at once,
-            // which raises PropertyChanged and enables Apply.
+            // Committing the limit text column on every keystroke would parse partial input, so it
+            // commits when the cell is left. Other edits commit at once, which raises
+            // PropertyChanged and enables Apply.
             if (this.gridDevices.IsCurrentCellDirty &&
-                (this.gridDevices.CurrentCell.ColumnIndex != 3))
+                (this.gridDevices.CurrentCell.ColumnIndex != this.clmnLimit.Index))
             {
                 this.gridDevices.CommitEdit(DataGridViewDataErrorContexts.Commit);
             }
@@ -156,7 +156,7 @@ namespace MSI_util
             if (e.RowIndex < lstDevices.Count && e.RowIndex >= 0)
                 StatusLabel.Text = lstDevices[e.RowIndex].Id.Replace("&","&&");
             else 
-                StatusLabel.Text = string.Format("{0} devices", lstDevices.Count.ToString());
+                StatusLabel.Text = string.Format("{0} devices", lstDevices.Count);
         }
 
         private void gridDevices_DataError(object sender, DataGridViewDataErrorEventArgs e)

@@ -124,7 +124,8 @@ namespace MSI_util
                         // Only 0 to 3 are accepted. An out-of-range or unconvertible value reads
                         // as 0 with no original, so Save leaves it alone unless a nonzero priority
                         // is chosen.
-                        if (this._priority < 0 || this._priority > 3)
+                        if (this._priority < (int)InterruptCtl.DEVICE_IRQ_PRIORITY.IrqPriorityUndefined ||
+                            this._priority > (int)InterruptCtl.DEVICE_IRQ_PRIORITY.IrqPriorityHigh)
                         {
                             this._priority = 0;
                         }
@@ -175,11 +176,11 @@ namespace MSI_util
                                             }
                                             else if (object.Equals(key, "DEVPKEY_PciDevice_InterruptSupport"))
                                             {
-                                                // Going through uint and then int means a value
-                                                // above int.MaxValue wraps instead of throwing.
-                                                // Flags combine, so 6 prints as "Msi, MsiX" and 0 as
+                                                // The unchecked cast from uint means a value above
+                                                // int.MaxValue wraps instead of throwing. Flags
+                                                // combine, so 6 prints as "Msi, MsiX" and 0 as
                                                 // "unknown".
-                                                InterruptType type = (InterruptType)(int)Convert.ToUInt32(dprop["Data"]);
+                                                InterruptType type = (InterruptType)Convert.ToUInt32(dprop["Data"]);
                                                 this.SupportedModes = type.ToString();
                                             }
                                         }
