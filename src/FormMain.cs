@@ -1,12 +1,7 @@
 using System;
 using System.ComponentModel;
-using System.Data;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using System.Security.AccessControl;
-using EnumWin32Error = System.ComponentModel.Win32Exception;
-using System.Security;
 
 namespace MSI_util
 {
@@ -183,7 +178,6 @@ namespace MSI_util
         #region UI model (registry and PCI configuration space) access
         private void ReadDevices()
         {
-            IntPtr hDeviceInfo = SetupAPI.INVALID_HANDLE_VALUE;
             RegistryKey rkSystem = null, rkCurrentControlSet = null, rkEnum = null, rkPCI = null;
             try
             {

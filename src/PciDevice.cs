@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System;
 using System.ComponentModel;
 using System.Management;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Security;

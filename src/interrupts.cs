@@ -1,6 +1,4 @@
 using System;
-using Microsoft.Win32;
-using System.Management;
 
 namespace MSI_util
 {
